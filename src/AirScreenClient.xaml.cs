@@ -308,6 +308,7 @@ namespace AirScreenPCClient
                 ConnectingControl.Visibility = System.Windows.Visibility.Collapsed;
             }
             nowState = state;
+            SendConnectionState();
         }
 
         /// <summary>
@@ -587,6 +588,10 @@ namespace AirScreenPCClient
             var wih = new System.Windows.Interop.WindowInteropHelper(Window.GetWindow(this));
             hwnd = wih.Handle;
             asRemoteControl = new AirScreenRemoteControl();
+            Thread clientInformationThread = new Thread(UdpSendClientInformationThreadRun);
+            clientInformationThread.Name = "[AS] Client Information Broadcast";
+            clientInformationThread.IsBackground = true;
+            clientInformationThread.Start();
         }
 
         private AirScreenPCClient.Core.AirScreenRemoteControl asRemoteControl;
@@ -619,6 +624,7 @@ namespace AirScreenPCClient
         /// </summary>
         void Init()
         {
+            nativeWifiHelper.ConnectAPByConfig();
             AirScreenGlobalParameters.Init();
             screenFrameHelper = new ScreenFrameHelper();
             if (AirScreenGlobalParameters.airScreenServerAction != null)
@@ -777,15 +783,29 @@ namespace AirScreenPCClient
         {
             string deviceName = AirScreenGlobalParameters.xmlDeviceName == "" ? System.Environment.UserName + "@" + System.Environment.MachineName : AirScreenGlobalParameters.xmlDeviceName;
             var iparray = Dns.GetHostAddresses(Dns.GetHostName());
+            string ipstr = "";
             foreach (var ip in iparray)
             {
                 if (ip.AddressFamily == AddressFamily.InterNetwork && ip.ToString() != "127.0.0.1")
                 {
-                    var ipstr = ip.ToString();
+                    ipstr = ip.ToString();
                 }
             }
             if (QrCodeLayout.Visibility == System.Windows.Visibility.Collapsed)
             {
+                // The code holds the name and the address on two lines. OnLoad decodes the PNG at
+                // once, so the stream can be closed right after.
+                byte[] png = QRCoder.PngByteQRCodeHelper.GetQRCode(deviceName + "\n" + ipstr, QRCoder.QRCodeGenerator.ECCLevel.M, 8);
+                var qrImage = new System.Windows.Media.Imaging.BitmapImage();
+                using (var pngStream = new MemoryStream(png))
+                {
+                    qrImage.BeginInit();
+                    qrImage.CacheOption = System.Windows.Media.Imaging.BitmapCacheOption.OnLoad;
+                    qrImage.StreamSource = pngStream;
+                    qrImage.EndInit();
+                }
+                QrCodeLayout.Children.Clear();
+                QrCodeLayout.Children.Add(new Image { Source = qrImage, Stretch = Stretch.Uniform, Margin = new Thickness(24) });
                 QrCodeLayout.Visibility = System.Windows.Visibility.Visible;
             }
             else
@@ -1058,7 +1078,7 @@ namespace AirScreenPCClient
 
         private void BackLinkVisibilityToggle_Unchecked(object sender, RoutedEventArgs e)
         {
-            AirScreenGlobalParameters.xmlReverseConnectOption = AirScreenGlobalParameters.ReverseConnectOption.NotAllow;
+            AirScreenGlobalParameters.xmlReverseConnectOption = AirScreenGlobalParameters.ReverseConnectOption.CouldNotBeFound;
         }
 
         private void AutoConnectToggle_Checked(object sender, RoutedEventArgs e)

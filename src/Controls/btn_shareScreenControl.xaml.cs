@@ -11,8 +11,6 @@ using System.Windows.Input;
 using System.Windows.Media;
 using AirScreenPCClient;
 using System.Threading;
-using ManagedWifi;
-using NormeVex.CLR;
 
 namespace AirScreenPCClient.Controls
 {
