@@ -17,10 +17,6 @@ namespace AirScreenPCClient
         [DllImport("user32.dll")]
         private static extern IntPtr SendMessageW(IntPtr hWnd, int msg, IntPtr wParam, IntPtr lParam);
 
-        public AudioFrameHelper()
-        {
-        }
-
         public static void Mute(IntPtr hwnd)
         {
             if (!muted)
