@@ -258,17 +258,18 @@ namespace AirScreenPCClient
             if (state == ClientState.Disconnected)
             {
                 IPBox.SetState("Disconnected");
-                // The height and list are restored only in the main view, so a disconnect while
-                // Settings or Search is open does not resize that view.
+                // Only the height waits for the main view, so a disconnect while Settings or Search
+                // is open does not resize that view; the buttons and list are restored either way.
                 if(currentView==ClientView.MainView)
                 {
+                    TheWindow.BeginAnimation(HeightProperty, null);
                     TheWindow.Height = 442d;
-                    FullScreenControl.Visibility = System.Windows.Visibility.Collapsed;
-                    DisconnectControl.Visibility = System.Windows.Visibility.Collapsed;
-                    ConnectControl.Visibility = System.Windows.Visibility.Visible;
-                    ConnectingControl.Visibility = System.Windows.Visibility.Collapsed;
-                    ServerListBox.Visibility = System.Windows.Visibility.Visible;
                 }
+                FullScreenControl.Visibility = System.Windows.Visibility.Collapsed;
+                DisconnectControl.Visibility = System.Windows.Visibility.Collapsed;
+                ConnectControl.Visibility = System.Windows.Visibility.Visible;
+                ConnectingControl.Visibility = System.Windows.Visibility.Collapsed;
+                ServerListBox.Visibility = System.Windows.Visibility.Visible;
             }
             else if (state == ClientState.Connected)
             {
@@ -281,6 +282,7 @@ namespace AirScreenPCClient
                 ServerListBox.Visibility = System.Windows.Visibility.Collapsed;
                 // 294 is the compact main-view height used while connected. SwitchView uses the
                 // same value.
+                TheWindow.BeginAnimation(HeightProperty, null);
                 TheWindow.Height = 294d;
             }
             else if (state == ClientState.Connecting)
@@ -740,10 +742,11 @@ namespace AirScreenPCClient
             {
                 // The settings height is the title bar (37) plus each section, plus the OK button
                 // (60) and the separator (1). For example, with reverse connect off and one
-                // screen: 37+68+68+40+80+40+0+61 = 394.
+                // screen: 37+68+68+40+40+80+40+0+61 = 434.
                 height = 37d + GetSettingControlHeight(DeviceNameControl) +
                     GetSettingControlHeight(AudioQualityControl) +
                     GetSettingControlHeight(BackLinkControl) +
+                    40d +    // Close to Tray
                     GetSettingControlHeight(AutoConnectControl) +
                     GetSettingControlHeight(CursorSyncControl) +
                     GetSettingControlHeight(SharedScreenControl) + 60d + 1d;    // 60 + 1 separate
@@ -752,6 +755,8 @@ namespace AirScreenPCClient
                 SettingsLayout.Visibility = System.Windows.Visibility.Visible;
                 QrCodeLayout.Visibility = System.Windows.Visibility.Collapsed;
             }
+            // The reverse-connection storyboards hold the height after they end; release it first.
+            TheWindow.BeginAnimation(HeightProperty, null);
             TheWindow.SetValue(HeightProperty, height);
             
             lastView = currentView;

@@ -55,12 +55,16 @@ namespace AirScreenPCClient
         }
 
         /// <summary>
-        /// A null value is written as empty.
+        /// A null value leaves the stored one as it is.
         /// </summary>
         public static void WriteKeyValueToXML(string key, string value)
         {
+            if (value == null)
+            {
+                return;
+            }
             XDocument doc = LoadOrCreate();
-            doc.Root.SetElementValue(key, value ?? "");
+            doc.Root.SetElementValue(key, value);
             doc.Save(configPath);
         }
 

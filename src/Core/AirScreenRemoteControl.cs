@@ -18,7 +18,9 @@ namespace AirScreenPCClient.Core
 
         public AirScreenRemoteControl()
         {
-            udpClient = new UdpClient(AirScreenGlobalParameters.airScreenTCPPort + 1);
+            udpClient = new UdpClient();
+            udpClient.Client.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.ReuseAddress, true);
+            udpClient.Client.Bind(new IPEndPoint(IPAddress.Any, AirScreenGlobalParameters.airScreenTCPPort + 1));
             Thread listenThread = new Thread(ListenThreadProc);
             listenThread.Name = "[AS] Remote Control";
             listenThread.IsBackground = true;

@@ -21,6 +21,7 @@ namespace Receiver
 
         private static readonly object clientLock = new object();
         private static TcpClient client;
+        private static IPAddress lastClientAddress;
 
         /// <summary>
         /// Usage: Receiver.exe [name] [pin] [announce-address]
@@ -34,7 +35,7 @@ namespace Receiver
             StartBackground(() => Announce(name, pin, announceAddress));
             StartBackground(Serve);
 
-            Console.WriteLine("Commands: full | thumb | reverse PIN [address] | quit");
+            Console.WriteLine("Commands: full | thumb | reverse PIN [address, default: the last client] | quit");
 
             string line;
             while ((line = Console.ReadLine()) != null)
@@ -144,6 +145,7 @@ namespace Receiver
                 lock (clientLock)
                 {
                     client = accepted;
+                    lastClientAddress = ((IPEndPoint)remote).Address;
                 }
 
                 try
@@ -224,8 +226,8 @@ namespace Receiver
         }
 
         /// <summary>
-        /// "reverse PIN [address]": asks the client at address (default: the connected client) to connect
-        /// back, by UDP to port 17081.
+        /// "reverse PIN [address]": asks the client at address (default: the last client that connected)
+        /// to connect back, by UDP to port 17081.
         /// </summary>
         private static void SendReverse(string[] parts)
         {
@@ -249,12 +251,12 @@ namespace Receiver
             {
                 lock (clientLock)
                 {
-                    address = client == null ? null : ((IPEndPoint)client.Client.RemoteEndPoint).Address;
+                    address = lastClientAddress;
                 }
 
                 if (address == null)
                 {
-                    Console.WriteLine("No client connected; give an address");
+                    Console.WriteLine("No client has connected yet; give an address");
                     return;
                 }
             }

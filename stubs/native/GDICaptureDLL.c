@@ -65,17 +65,17 @@ __declspec(dllexport) void CreateGDIResource(int width, int height)
     dibStride = ((width * 3) + 3) & ~3;
 }
 
-/// Copies the screen at (sx, sy) into the DIB; returns the row stride in bytes, 0 on failure.
+/// Copies the screen at (sx, sy) into the DIB; returns the row stride in bytes, 0 when the DIB is
+/// not set up for that size.
 __declspec(dllexport) int CaptureOneFrame(int width, int height, int sx, int sy)
 {
     if (dibBits == NULL || width != dibWidth || height != dibHeight)
     {
         return 0;
     }
-    if (!BitBlt(memoryDC, 0, 0, width, height, screenDC, sx, sy, SRCCOPY | CAPTUREBLT))
-    {
-        return 0;
-    }
+    // A failed BitBlt (secure desktop up) keeps the last frame in the DIB; the caller sizes its
+    // buffer by the stride either way.
+    BitBlt(memoryDC, 0, 0, width, height, screenDC, sx, sy, SRCCOPY | CAPTUREBLT);
     GdiFlush();
     return dibStride;
 }

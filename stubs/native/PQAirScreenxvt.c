@@ -80,7 +80,8 @@ __declspec(dllexport) void PQEntry7(const unsigned char* rgba, unsigned char* rg
     }
 }
 
-/// GetImageFingerPrint: 64-bit FNV-1a hash of the first dataLength bytes.
+/// GetImageFingerPrint: 64-bit FNV-1a hash of dataLength bytes sampled over the whole buffer, every
+/// fourth byte (the caller passes a quarter of its length).
 __declspec(dllexport) long long GetImageFingerPrint(const unsigned char* data, int dataLength)
 {
     uint64_t hash = 14695981039346656037ULL;
@@ -88,7 +89,7 @@ __declspec(dllexport) long long GetImageFingerPrint(const unsigned char* data, i
 
     for (i = 0; i < dataLength; i++)
     {
-        hash ^= data[i];
+        hash ^= data[(size_t)i * 4];
         hash *= 1099511628211ULL;
     }
     return (long long)hash;
