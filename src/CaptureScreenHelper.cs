@@ -373,8 +373,9 @@ namespace AirScreenPCClient
             texdes.CpuAccessFlags = SharpDX.Direct3D11.CpuAccessFlags.Read;
             texdes.BindFlags = SharpDX.Direct3D11.BindFlags.None;
             texdes.Format = SharpDX.DXGI.Format.B8G8R8A8_UNorm;
-            texdes.Height = factory.Adapters1[numAdapter].Outputs[numOutput].Description.DesktopBounds.Bottom - factory.Adapters1[numAdapter].Outputs[numOutput].Description.DesktopBounds.Top;
-            texdes.Width = factory.Adapters1[numAdapter].Outputs[numOutput].Description.DesktopBounds.Right - factory.Adapters1[numAdapter].Outputs[numOutput].Description.DesktopBounds.Left;
+            var desktopBounds = factory.Adapters1[numAdapter].Outputs[numOutput].Description.DesktopBounds;
+            texdes.Height = desktopBounds.Bottom - desktopBounds.Top;
+            texdes.Width = desktopBounds.Right - desktopBounds.Left;
             texdes.OptionFlags = SharpDX.Direct3D11.ResourceOptionFlags.None;
             texdes.MipLevels = 1;
             texdes.ArraySize = 1;
