@@ -324,10 +324,12 @@ namespace AirScreenPCClient
                 InfoTip infoTip = new InfoTip();
                 infoTip.tbText.Text = info;
                 // The dialog has 86 units of text space. Longer text grows the dialog by the
-                // overflow, e.g. text 120 high gives Height + 34.
-                if (infoTip.tbText.ActualHeight > 86d)
+                // overflow, e.g. text 120 high gives Height + 34. The dialog is not laid out yet,
+                // so the text is measured at its area's width: the window less border and margins.
+                infoTip.tbText.Measure(new Size(infoTip.Width - 26d, double.PositiveInfinity));
+                if (infoTip.tbText.DesiredSize.Height > 86d)
                 {
-                    infoTip.Height = infoTip.Height + infoTip.tbText.ActualHeight - 86d;
+                    infoTip.Height = infoTip.Height + infoTip.tbText.DesiredSize.Height - 86d;
                 }
                 infoTip.tbTitle.Text = title == "" ? "RALNOLIO AirScreen" : title;
                 infoTip.ShowDialog();
@@ -472,8 +474,11 @@ namespace AirScreenPCClient
             {
                 // Because time_count starts at 0, the first attempt happens on the first tick and
                 // then every 5 ticks (about 5 s at the 1 s interval). The lock matches the one in
-                // WndProc, which rewrites the auto-connect target from another process.
-                if (time_count % 5 == 0 && AirScreenGlobalParameters.xmlAutoConnectOption == AirScreenGlobalParameters.AutoConnectOption.Allow)
+                // WndProc, which rewrites the auto-connect target from another process. No attempt
+                // starts while one is connecting or a dialog (the PIN) is open, as the timer
+                // ticks on under ShowDialog.
+                if (time_count % 5 == 0 && AirScreenGlobalParameters.xmlAutoConnectOption == AirScreenGlobalParameters.AutoConnectOption.Allow
+                    && nowState != ClientState.Connecting && !System.Windows.Interop.ComponentDispatcher.IsThreadModal)
                 {
                     IPBox.SetServerIP(AirScreenGlobalParameters.xmlAutoConnectServerIP);
                     // ConnectToServer returns at once while already connected, so repeated ticks
@@ -673,7 +678,7 @@ namespace AirScreenPCClient
                     Array.Copy(BitConverter.GetBytes(1347485726), 0, buffer, 0, 4);
                     Array.Copy(BitConverter.GetBytes(buffer.Length), 0, buffer, 4, 4);
                     Array.Copy(nameArray, 0, buffer, 8, nameArray.Length);
-                    UdpSendPackage(updnLink, buffer, buffer.Length);
+                    UdpSendPackage(ref updnLink, buffer, buffer.Length);
                 }
                 Thread.Sleep(2000);
 
@@ -681,8 +686,9 @@ namespace AirScreenPCClient
         }
         /// <summary>
         /// A socket whose local address is loopback is reconnected to broadcast instead of sending.
+        /// A socket that fails is closed, and the caller gets the new one.
         /// </summary>
-        private void UdpSendPackage(UdpClient uc, byte[] buf, int len)
+        private void UdpSendPackage(ref UdpClient uc, byte[] buf, int len)
         {
             try
             {
@@ -697,6 +703,7 @@ namespace AirScreenPCClient
             }
             catch
             {
+                uc.Close();
                 uc = new UdpClient();
                 uc.Connect(IPAddress.Broadcast, AirScreenGlobalParameters.airScreenTCPPort);
             }
@@ -1017,6 +1024,8 @@ namespace AirScreenPCClient
             }
             CursorSyncToggle.Checked -= CursorSyncToggle_Checked;
             CursorSyncToggle.Unchecked -= CursorSyncToggle_Unchecked;
+            SharedScreenToggle.Checked -= SharedScreenToggle_Checked;
+            SharedScreenToggle.Unchecked -= SharedScreenToggle_Unchecked;
 
             UHelper.WriteSettingsToXML();
         }
@@ -1168,8 +1177,8 @@ namespace AirScreenPCClient
             else if (control.Equals(SharedScreenControl))
             {
                 // Screens.Count() is called on each use, so the height follows the current monitor
-                // count.
-                return System.Windows.Forms.Screen.AllScreens.Count() < 2 ? 0 : 40d + 84d + 1d;
+                // count; as in InitSettings, the section shows with exactly two screens.
+                return System.Windows.Forms.Screen.AllScreens.Count() != 2 ? 0 : 40d + 84d + 1d;
             }
             else
             {

@@ -235,6 +235,7 @@ namespace AirScreenPCClient
             if (screen.Bounds.Size != screenImg.Size)
             {
                 graphScreenImg.Dispose();
+                screenImg.Dispose();
                 screenImg = new System.Drawing.Bitmap(screen.Bounds.Size.Width, screen.Bounds.Size.Height, System.Drawing.Imaging.PixelFormat.Format32bppRgb);
                 graphScreenImg = System.Drawing.Graphics.FromImage(screenImg);
                 NativeMethods.CreateGDIResource(screen.Bounds.Size.Width, screen.Bounds.Size.Height);
@@ -251,16 +252,16 @@ namespace AirScreenPCClient
                 return false;
             }
 
-            // CaptureOneFrame returns the row stride in bytes, so the buffer holds stride *
-            // height.
-            if (data.Length != sizeBuffer * screen.Bounds.Size.Height)
-            {
-                data = new byte[sizeBuffer * screen.Bounds.Size.Height];
-            }
-            // Pixels and dimensions are set under the lock GetOneFrame copies under. Pulse wakes a
-            // consumer that is waiting.
+            // Buffer, pixels and dimensions are set under the lock GetOneFrame copies under. Pulse
+            // wakes a consumer that is waiting.
             lock (this)
             {
+                // CaptureOneFrame returns the row stride in bytes, so the buffer holds stride *
+                // height.
+                if (data.Length != sizeBuffer * screen.Bounds.Size.Height)
+                {
+                    data = new byte[sizeBuffer * screen.Bounds.Size.Height];
+                }
                 //直接拿到内存数据
                 NativeMethods.GetData(data);
                 //更新帧 这个是关键点 拿走的时候把-1 置位
@@ -373,7 +374,7 @@ namespace AirScreenPCClient
             texdes.CpuAccessFlags = SharpDX.Direct3D11.CpuAccessFlags.Read;
             texdes.BindFlags = SharpDX.Direct3D11.BindFlags.None;
             texdes.Format = SharpDX.DXGI.Format.B8G8R8A8_UNorm;
-            var desktopBounds = factory.Adapters1[numAdapter].Outputs[numOutput].Description.DesktopBounds;
+            var desktopBounds = output.Description.DesktopBounds;
             texdes.Height = desktopBounds.Bottom - desktopBounds.Top;
             texdes.Width = desktopBounds.Right - desktopBounds.Left;
             texdes.OptionFlags = SharpDX.Direct3D11.ResourceOptionFlags.None;
@@ -466,7 +467,10 @@ namespace AirScreenPCClient
             if (duplicateFrameInformation.AccumulatedFrames >= 1)
             {
                 //截取到了屏幕转到内存
-                this.device.ImmediateContext.CopyResource(screenResource.QueryInterface<SharpDX.Direct3D11.Resource>(), screenTexture);
+                using (var screenResource11 = screenResource.QueryInterface<SharpDX.Direct3D11.Resource>())
+                {
+                    this.device.ImmediateContext.CopyResource(screenResource11, screenTexture);
+                }
                 screenSurface = screenTexture.QueryInterface<SharpDX.DXGI.Surface>();
                 //映射到数据流
                 SharpDX.DataRectangle dataRectangle = screenSurface.Map(SharpDX.DXGI.MapFlags.Read, out dataStream);
@@ -499,16 +503,16 @@ namespace AirScreenPCClient
         }
 
         /// <summary>
-        /// Lets the catch below receive corrupted-state exceptions from native calls. Any exception
-        /// ends the capture thread.
+        /// Lets the catch below receive corrupted-state exceptions from native calls. An exception
+        /// drops the duplication and the loop goes on, so it is made again on the next pass.
         /// </summary>
         [System.Runtime.ExceptionServices.HandleProcessCorruptedStateExceptions]
         void ThreadProc()
         {
             System.Diagnostics.Stopwatch swMain = new System.Diagnostics.Stopwatch();
-            try
+            while (true)
             {
-                while (true)
+                try
                 {
 
 
@@ -529,7 +533,12 @@ namespace AirScreenPCClient
                     if (numOutput != AirScreenGlobalParameters.xmlSharedScreen - 1)
                     {
                         numOutput = AirScreenGlobalParameters.xmlSharedScreen - 1;
-                        output = new SharpDX.DXGI.Output1(factory.Adapters1[numAdapter].Outputs[numOutput].NativePointer);
+                        using (var adapter = factory.GetAdapter1(numAdapter))
+                        using (var newOutput = adapter.GetOutput(numOutput))
+                        {
+                            output.Dispose();
+                            output = newOutput.QueryInterface<SharpDX.DXGI.Output1>();
+                        }
 
                         if (duplicatedOutput != null)
                         {
@@ -579,12 +588,15 @@ namespace AirScreenPCClient
                         }
                     }
                 }
-
-            }
-            catch (Exception e)
-            {
-
-
+                catch (Exception e)
+                {
+                    if (duplicatedOutput != null)
+                    {
+                        duplicatedOutput.Dispose();
+                        duplicatedOutput = null;
+                    }
+                    System.Threading.Thread.Sleep(35);
+                }
             }
 
         }

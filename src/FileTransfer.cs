@@ -32,6 +32,7 @@ namespace AirScreenPCClient
 
             fileThread = new Thread(FileTransferThread);
             fileThread.Name = "file transfer thread";
+            fileThread.IsBackground = true;
             transferFileInfo = new List<TransferFileInfo>();
 
             fileThread.Start();
@@ -39,19 +40,24 @@ namespace AirScreenPCClient
 
         public void SetTransferFileInfo(string[] fullNames)
         {
-            newFiles = fullNames;
-            isNewFiles = true;
+            lock (transferFileInfo)
+            {
+                newFiles = fullNames;
+                isNewFiles = true;
+            }
         }
 
         /// <summary>
-        /// Loops with no sleep, so it spins whenever nothing is queued. The list is also read from
-        /// FileRequestAccept on another thread without a lock.
+        /// Loops with no sleep, so it spins whenever nothing is queued. The list is changed, and read
+        /// from FileRequestAccept on another thread, under lock(transferFileInfo); so is the new
+        /// batch taken.
         /// </summary>
         private void FileTransferThread()
         {
             while (true)
             {
 
+                lock (transferFileInfo)
                 if (isNewFiles){
                     TransferFileInfo tfi;
 
@@ -94,8 +100,9 @@ namespace AirScreenPCClient
 
                 // Removes at most one finished entry per pass. When none is finished, Find returns
                 // null and Remove(null) just returns false.
-                transferFileInfo.Remove(transferFileInfo.Find(
-                    item => item.state == FileTransferState.Finish));
+                lock (transferFileInfo)
+                    transferFileInfo.Remove(transferFileInfo.Find(
+                        item => item.state == FileTransferState.Finish));
             }
         }
 
@@ -129,7 +136,9 @@ namespace AirScreenPCClient
 
         public void FileRequestAccept(int fileId)
         {
-            var item = transferFileInfo.Find(i => i.id == fileId);
+            TransferFileInfo item;
+            lock (transferFileInfo)
+                item = transferFileInfo.Find(i => i.id == fileId);
 
             if (item != null)
             {
@@ -171,8 +180,8 @@ namespace AirScreenPCClient
             tfi.offset += readSize;
 
             // The transfer finishes once the offset reaches the length taken when the file was
-            // queued. If the file shrank, Read returns 0 and empty chunks repeat until then.
-            if (tfi.offset >= tfi.length)
+            // queued, or once Read returns 0 because the file shrank.
+            if (tfi.offset >= tfi.length || readSize == 0)
             {
                 tfi.state = FileTransferState.Finish;
                 tfi.fs.Close();

@@ -49,9 +49,11 @@ namespace AirScreenPCClient
         {
             try
             {
-                Ping ping = new Ping();
-                PingReply pr = ping.Send(strIP, 200);
-                return true;
+                using (Ping ping = new Ping())
+                {
+                    PingReply pr = ping.Send(strIP, 200);
+                    return true;
+                }
             }
             catch
             {

@@ -119,7 +119,7 @@ namespace AirScreenPCClient
 
                             foreach (var item in foundList)
                             {
-                                item.State = "Avaliable";
+                                item.State = "Connected";
                                 item.Rssi = wlanInterface.RSSI;
                                 item.GateWay = NativeHelper.GetGateway();
                             }

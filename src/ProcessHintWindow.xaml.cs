@@ -20,9 +20,10 @@ namespace AirScreenPCClient
         }
         public void CloseHintWindow()
         {
-            // The timer is only created in the Loaded handler, so calling this before the window
-            // has loaded hits a null timer.
-            dt.Stop();
+            // The timer is only created in the Loaded handler, so before the window has loaded
+            // there is none to stop.
+            if (dt != null)
+                dt.Stop();
             this.Close();
         }
 

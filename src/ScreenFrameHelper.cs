@@ -345,6 +345,8 @@ namespace AirScreenPCClient
 
                                 if (ImageDataProcess.Muxing_WriteFrame(frame.Data, frame.Length, duration) != 0)
                                 {
+                                    // The file keeps the frames written so far and is closed.
+                                    ImageDataProcess.Muxing_WriteTrailer();
                                     recordStatus = RecordStatus.Failed;
                                     string reportFileName = AirScreenGlobalParameters.xmlRecordFileName + "." + AirScreenGlobalParameters.xmlRecordFileType;
                                     MessageBox.Show("Write " + reportFileName + " Failed");

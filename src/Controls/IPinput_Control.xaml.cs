@@ -40,13 +40,13 @@ namespace AirScreenPCClient.Controls
                 }
                 // Name match ignores case, so "tv" and "TV" count as the same server.
                 IEnumerable<ServerItemInfo> fd = AirScreenServerListener.Inst.ServerItemInfoList.Where(item => item.Name.ToUpper() == textBox.Text.ToUpper());
-                // Only exactly two matches are reported as ambiguous; zero or three or more fall
-                // through to returning the raw text.
+                // Two or more matches are reported as ambiguous; zero falls through to returning
+                // the raw text.
                 if (fd.Count() == 1)
                 {
                     return fd.First().Info1;
                 }
-                else if (fd.Count() == 2)
+                else if (fd.Count() >= 2)
                 {                    
                     MessageBox.Show("The server name is ambiguous");
                     return null;

@@ -16,16 +16,14 @@ namespace AirScreenPCClient.Controls
             this.PasswdBox.Password = password;
         }
         /// <summary>
-        /// If the text field holds anything, it is copied back into the password box and cleared,
-        /// so a reveal in progress still returns the typed value; the text field then stays visible
-        /// but empty.
+        /// If the text field holds anything, it is copied back into the password box, so a reveal
+        /// in progress still returns the typed value; the text field keeps it for the next switch.
         /// </summary>
         public string GetPassword()
         {
             if (PasswdText.Text != "")
             {
                 PasswdBox.Password = PasswdText.Text;
-                PasswdText.Text = "";
             }
             return PasswdBox.Password;
         }

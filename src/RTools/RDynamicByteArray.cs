@@ -26,10 +26,10 @@ namespace RTools
             lock (this)
             {
                 // Free space is capacity-1-Count. For example, capacity 8, head 2 and tail 5 gives
-                // 2-1+8-5 = 4 = 7-3.
+                // 2-1+8-5 = 4 = 7-3; a full wrapped buffer, head 3 and tail 2, gives 8, less 8.
                 int left = this.head - 1 + this.capacity - this.tail;
 
-                if (left > this.capacity)
+                if (left >= this.capacity)
                 {
                     left -= this.capacity;
                 }
