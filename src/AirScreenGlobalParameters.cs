@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Windows.Threading;
 
 namespace AirScreenPCClient
 {
@@ -131,11 +130,11 @@ namespace AirScreenPCClient
         }
 
         /// <summary>
-        /// Posted below the Loaded priority, so the window has started its timer before it closes.
+        /// Closes the hint window on the UI thread, whatever thread calls; it may not have loaded yet.
         /// </summary>
         public static void CloseHintText()
         {
-            mainWindow.Dispatcher.BeginInvoke(DispatcherPriority.Background, new Action(() =>
+            mainWindow.Dispatcher.BeginInvoke(new Action(() =>
             {
                 if (hintWindow != null)
                 {
