@@ -9,7 +9,7 @@ namespace AirScreenPCClient
     {
         internal App Curr { get; private set; }
 
-        private const int WM_BOARDCAST = 0xffff;
+        private const int HWND_BROADCAST = 0xffff;
         internal ClientCursorPosition clientCusorPosition = null;
 
         protected override void OnStartup(StartupEventArgs e)
@@ -28,7 +28,7 @@ namespace AirScreenPCClient
                 if (thisProcess.Id != _this.Id && !AirScreenGlobalParameters.xmlDebugWindow)
                 {
                     Win32Helper.FindWindow("", _this.ProcessName);
-                    Win32Helper.SendNotifyMessage(WM_BOARDCAST, AirScreenGlobalParameters.msg, 0, 0);
+                    Win32Helper.SendNotifyMessage(HWND_BROADCAST, AirScreenGlobalParameters.msg, 0, 0);
                     // The process is killed right away, so the base startup never runs and no
                     // window is ever created for this copy.
                     System.Diagnostics.Process.GetCurrentProcess().Kill();
