@@ -897,8 +897,8 @@ namespace AirScreenPCClient
             BackLinkToggle.Checked += BackLinkToggle_Checked;
             BackLinkToggle.Unchecked += BackLinkToggle_Unchecked;
 
-            AutoConnectToggle.IsChecked = (AirScreenGlobalParameters.xmlAutoConnectOption ==
-                AirScreenGlobalParameters.AutoConnectOption.Allow) ? true : false;
+            AutoConnectToggle.IsChecked = AirScreenGlobalParameters.xmlAutoConnectOption ==
+                AirScreenGlobalParameters.AutoConnectOption.Allow;
             AutoConnectIPBox.SetServerIp(AirScreenGlobalParameters.xmlAutoConnectServerIP);
             AutoConnectToggle.Checked += AutoConnectToggle_Checked;
             AutoConnectToggle.Unchecked += AutoConnectToggle_Unchecked;

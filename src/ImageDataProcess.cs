@@ -86,8 +86,7 @@ namespace AirScreenPCClient
         {
             try
             {
-                int outputLength = ImageDataProcess.EncodeH264FrameQuickSync(rawBuffer, outputBuffer, imageDifference, avgImageDifference, forceIType);
-                return outputLength;
+                return ImageDataProcess.EncodeH264FrameQuickSync(rawBuffer, outputBuffer, imageDifference, avgImageDifference, forceIType);
             }
             catch (Exception e)
             {

@@ -51,7 +51,7 @@ namespace AirScreenPCClient
             {
                 using (Ping ping = new Ping())
                 {
-                    PingReply pr = ping.Send(strIP, 200);
+                    ping.Send(strIP, 200);
                     return true;
                 }
             }

@@ -96,14 +96,12 @@ namespace AirScreenPCClient
                 {
                     foreach (var item in wlanInterface.GetNetworkBssList())
                     {
-                        var item1 = item;
-
                         // Only the first SSIDLength bytes are valid, so decoding stops there.
-                        String ssid = System.Text.Encoding.ASCII.GetString(item1.dot11Ssid.SSID, 0, (int)item1.dot11Ssid.SSIDLength);
+                        String ssid = System.Text.Encoding.ASCII.GetString(item.dot11Ssid.SSID, 0, (int)item.dot11Ssid.SSIDLength);
 
                         if (ssid.Contains(AirScreenGlobalParameters.xmlAirScreenApSsid))
                         {
-                            ssidList.Add(new ApInfo(ssid, "Avaliable", item1.rssi));
+                            ssidList.Add(new ApInfo(ssid, "Avaliable", item.rssi));
                         }
 
                     }
@@ -268,14 +266,12 @@ namespace AirScreenPCClient
             {
                 foreach (var item in wlanInterface.GetNetworkBssList())
                 {
-                    var item1 = item;
-
-                    String foundSsid = System.Text.Encoding.ASCII.GetString(item1.dot11Ssid.SSID, 0, (int)item1.dot11Ssid.SSIDLength);
+                    String foundSsid = System.Text.Encoding.ASCII.GetString(item.dot11Ssid.SSID, 0, (int)item.dot11Ssid.SSIDLength);
 
 
                     if (foundSsid.Contains(ssid))
                     {
-                        Wlan.Dot11Ssid tagDot11 = item1.dot11Ssid;
+                        Wlan.Dot11Ssid tagDot11 = item.dot11Ssid;
 
                         wlanInterface.Connect(Wlan.WlanConnectionMode.DiscoveryUnsecure, Wlan.Dot11BssType.Infrastructure, tagDot11, 0);
                     }
@@ -298,18 +294,14 @@ namespace AirScreenPCClient
             {
                 foreach (var item in wlanInterface.GetNetworkBssList())
                 {
-                    var item1 = item;
-
-                    String foundSsid = System.Text.Encoding.ASCII.GetString(item1.dot11Ssid.SSID, 0, (int)item1.dot11Ssid.SSIDLength);
+                    String foundSsid = System.Text.Encoding.ASCII.GetString(item.dot11Ssid.SSID, 0, (int)item.dot11Ssid.SSIDLength);
 
                     
                     if (foundSsid.Contains(ssid))
                     {
-                        Wlan.Dot11Ssid tagDot11 = item1.dot11Ssid;
+                        Wlan.Dot11Ssid tagDot11 = item.dot11Ssid;
 
-                        bool result = wlanInterface.ConnectSynchronously(Wlan.WlanConnectionMode.DiscoveryUnsecure, Wlan.Dot11BssType.Infrastructure, tagDot11, 0, 1000);
-
-                        return result;
+                        return wlanInterface.ConnectSynchronously(Wlan.WlanConnectionMode.DiscoveryUnsecure, Wlan.Dot11BssType.Infrastructure, tagDot11, 0, 1000);
                     }
                 }
             }
@@ -332,14 +324,12 @@ namespace AirScreenPCClient
             {
                 foreach (var item in wlanInterface.GetNetworkBssList())
                 {
-                    var item1 = item;
-
-                    String foundSsid = System.Text.Encoding.ASCII.GetString(item1.dot11Ssid.SSID, 0, (int)item1.dot11Ssid.SSIDLength);
+                    String foundSsid = System.Text.Encoding.ASCII.GetString(item.dot11Ssid.SSID, 0, (int)item.dot11Ssid.SSIDLength);
 
 
                     if (foundSsid.Contains(AirScreenGlobalParameters.xmlAirScreenApSsid))
                     {
-                        Wlan.Dot11Ssid tagDot11 = item1.dot11Ssid;
+                        Wlan.Dot11Ssid tagDot11 = item.dot11Ssid;
                         wlanInterface.Connect(Wlan.WlanConnectionMode.DiscoveryUnsecure, Wlan.Dot11BssType.Infrastructure, tagDot11, 0);
 
                         return true;

@@ -62,8 +62,8 @@ namespace AirScreenPCClient
             else
             {
                 byte[] sendBuffer = new byte[dataLength + 8];
-                Array.Copy(BitConverter.GetBytes((Int32)0x03020100), 0, sendBuffer, 0, 4);
-                Array.Copy(BitConverter.GetBytes((Int32)sendBuffer.Length), 0, sendBuffer, 4, 4);
+                Array.Copy(BitConverter.GetBytes(0x03020100), 0, sendBuffer, 0, 4);
+                Array.Copy(BitConverter.GetBytes(sendBuffer.Length), 0, sendBuffer, 4, 4);
                 Array.Copy(byteBitmapBuffer, 0, sendBuffer, 8, dataLength);
                 return AirScreenGlobalParameters.airScreenServerAction.SendDataToServer(sendBuffer);
 
@@ -76,8 +76,8 @@ namespace AirScreenPCClient
         private void SendHeartBeat()
         {
             byte[] sendBuffer = new byte[8];
-            Array.Copy(BitConverter.GetBytes((Int32)0x60000005), 0, sendBuffer, 0, 4);
-            Array.Copy(BitConverter.GetBytes((Int32)sendBuffer.Length), 0, sendBuffer, 4, 4);
+            Array.Copy(BitConverter.GetBytes(0x60000005), 0, sendBuffer, 0, 4);
+            Array.Copy(BitConverter.GetBytes(sendBuffer.Length), 0, sendBuffer, 4, 4);
             AirScreenGlobalParameters.airScreenServerAction.SendDataToServer(sendBuffer);
         }
 
@@ -103,10 +103,10 @@ namespace AirScreenPCClient
                     MessageBox.Show("Segment Error of H.264 Frame");
                 }
                 byte[] sendBuffer = new byte[total_length + 16];
-                Array.Copy(BitConverter.GetBytes((Int32)0x50510002), 0, sendBuffer, 0, 4);
-                Array.Copy(BitConverter.GetBytes((Int32)sendBuffer.Length), 0, sendBuffer, 4, 4);
-                Array.Copy(BitConverter.GetBytes((Int32)width), 0, sendBuffer, 8, 4);
-                Array.Copy(BitConverter.GetBytes((Int32)height), 0, sendBuffer, 12, 4);
+                Array.Copy(BitConverter.GetBytes(0x50510002), 0, sendBuffer, 0, 4);
+                Array.Copy(BitConverter.GetBytes(sendBuffer.Length), 0, sendBuffer, 4, 4);
+                Array.Copy(BitConverter.GetBytes(width), 0, sendBuffer, 8, 4);
+                Array.Copy(BitConverter.GetBytes(height), 0, sendBuffer, 12, 4);
                 Array.Copy(h264RawBuffer, 0, sendBuffer, 16, total_length);
                 AirScreenGlobalParameters.airScreenServerAction.SendDataToServer(sendBuffer);
 

@@ -27,7 +27,7 @@ namespace AirScreenPCClient
         private string NameValue;
         private string Info1Value;
         private string Info2Value;
-        private int TtlValue = 20;
+        private int TtlValue = TTLVALUE;
         private bool isLocked = false;
         private string pinCode;
 
